@@ -1,6 +1,5 @@
 using Xbim.Ifc;
 using Xbim.Ifc4.Interfaces;
-using Xbim.Common.Geometry;
 using System;
 using System.Collections.Generic;
 using System.Linq;
