@@ -5,7 +5,6 @@ using IO = System.IO;
 using netDxf;
 using netDxf.Tables;
 using netDxf.Entities;
-using netDxf.Header;
 
 namespace IfcGeometryExtractor
 {
