@@ -286,6 +286,96 @@ namespace IfcGeometryExtractor
             return bboxlines;
         }
 
+        public List<Segment2> GetBodyGeometry(IIfcRepresentation rep)
+        {
+            List<Segment2> bodylines = new List<Segment2>();
+            if (rep?.RepresentationType == "SweptSolid")
+            {
+                foreach (var solid in rep.Items.OfType<IIfcExtrudedAreaSolid>())
+                {
+                    // The profile lies in the XY plane of the solid's position, which is placed in
+                    // the building system stored by GetAbsolutePlacement.
+                    var solidSystem = Axis2Placement3D.Combine(new List<Axis2Placement3D> { ConvertAxis2Plcm(solid.Position), bldgSystem });
+                    if (solid.SweptArea is IIfcArbitraryClosedProfileDef arbProfile && arbProfile.OuterCurve is IIfcPolyline outerCurve)
+                    {
+                        bodylines.AddRange(GetPolylineGeometry(ToPoints(outerCurve.Points), solidSystem));
+                    }
+                    else if (solid.SweptArea is IIfcRectangleProfileDef rectProfile)
+                    {
+                        // The rectangle is centred on its own 2D position, with RefDirection as its
+                        // X axis; the ring's last corner repeats its first.
+                        var profPlcm = rectProfile.Position;
+                        Vector3 profOrig = Vector3.Create(profPlcm.Location.X, profPlcm.Location.Y, 0);
+                        Axis2Placement3D profSystem = profPlcm.RefDirection == null ? Axis2Placement3D.Create(profOrig) :
+                            Axis2Placement3D.Create(profOrig, Direction3.Create(0, 0, 1, 1), Direction3.Create(profPlcm.RefDirection.X, profPlcm.RefDirection.Y, 0, 1), true);
+                        double halfX = rectProfile.XDim / 2;
+                        double halfY = rectProfile.YDim / 2;
+                        var corners = new List<Point2>() { Point2.Create(-halfX, -halfY), Point2.Create(halfX, -halfY), Point2.Create(halfX, halfY), Point2.Create(-halfX, halfY), Point2.Create(-halfX, -halfY) };
+                        bodylines.AddRange(GetPolylineGeometry(corners, Axis2Placement3D.Combine(new List<Axis2Placement3D> { profSystem, solidSystem })));
+                    }
+                }
+            }
+            else if (rep?.RepresentationType == "Brep")
+            {
+                // Every edge of every face loop is projected to XY; a vertical edge gives a
+                // zero-length segment.
+                foreach (var face in rep.Items.OfType<IIfcFacetedBrep>().SelectMany(brep => brep.Outer.CfsFaces))
+                {
+                    foreach (var bound in face.Bounds)
+                    {
+                        List<Point2> loop = ToPoints(bound.Bound.Polygon);
+                        loop.Add(loop[0]);
+                        bodylines.AddRange(GetPolylineGeometry(loop, bldgSystem));
+                    }
+                }
+            }
+            return bodylines;
+        }
+
+        public List<Segment2> GetFootprintGeometry(IIfcRepresentation rep)
+        {
+            List<Segment2> footprintlines = new List<Segment2>();
+            if (rep?.RepresentationType == "GeometricCurveSet")
+            {
+                foreach (var curve in rep.Items.OfType<IIfcGeometricCurveSet>().SelectMany(set => set.Elements).OfType<IIfcPolyline>())
+                {
+                    footprintlines.AddRange(GetPolylineGeometry(ToPoints(curve.Points), bldgSystem));
+                }
+            }
+            return footprintlines;
+        }
+
+        public List<Segment2> GetAxisGeometry(IIfcRepresentation rep)
+        {
+            List<Segment2> axislines = new List<Segment2>();
+            if (rep?.RepresentationType == "Curve2D")
+            {
+                foreach (var curve in rep.Items.OfType<IIfcPolyline>())
+                {
+                    axislines.AddRange(GetPolylineGeometry(ToPoints(curve.Points), bldgSystem));
+                }
+            }
+            return axislines;
+        }
+
+        private List<Point2> ToPoints(IEnumerable<IIfcCartesianPoint> ifcPts)
+        {
+            return ifcPts.Select(pt => Point2.Create(pt.X, pt.Y)).ToList();
+        }
+
+        private List<Segment2> GetPolylineGeometry(List<Point2> pts, Axis2Placement3D system)
+        {
+            // Each pair of consecutive points gives one line, moved from the given system into the
+            // reference system.
+            var refPts = pts.Select(pt => Axis2Placement3D.ToReference(system, pt, AxisPlane.XY)).Select(pt => Point2.Create(pt.X, pt.Y)).ToList();
+            List<Segment2> polylines = new List<Segment2>();
+            for (int i = 1; i < refPts.Count; i++)
+            {
+                polylines.Add(Segment2.Create(refPts[i - 1], refPts[i]));
+            }
+            return polylines;
+        }
+
         public List<Segment2> CalcConvexHull(IList<Point2> absPts)
         {
             VtxForHull2D[] init_pt_set = new VtxForHull2D[absPts.Count];
