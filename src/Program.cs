@@ -1,4 +1,3 @@
-using Xbim.Common.Geometry;
 using Xbim.Ifc;
 using Xbim.Ifc4.Interfaces;
 using System;
@@ -6,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Xbim.IO;
 using System.Diagnostics;
-using BimGisCad.Collections;
 using BimGisCad.Representation.Geometry.Elementary;
 using BimGisCad.Representation.Geometry.Composed;
 
@@ -147,10 +145,6 @@ namespace IfcGeometryExtractor
 
 
                 Console.WriteLine("There are {0} {1} at ground storey.", bldElement.Count(), ifcType);
-
-                // The model is closed here, but later code still reads element representations and
-                // the unit assignment through it.
-                model.Close();
 
                 foreach(IIfcBuildingElement bld in bldElement)
                 {
@@ -296,9 +290,12 @@ namespace IfcGeometryExtractor
                     calc.CleanLists();
                 }
 
-                // Every dot in the path is replaced, including dots in folder names, so
-                // "C:\a.b\m.ifc" gives "C:\a_b\m_ifc_WKT_contour_Slabs.txt".
-                string modelPath = path.Replace('.', '_');
+                // The model is closed after its last read, the unit assignment in the loop above.
+                model.Close();
+
+                // Only the dots in the file name are replaced and its folder is kept, so
+                // "C:\a.b\m.ifc" gives "C:\a.b\m_ifc_WKT_contour_Slabs.txt".
+                string modelPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path), System.IO.Path.GetFileName(path).Replace('.', '_'));
                 output.SaveToFile(modelPath + "_WKT_contour_" + ifcType + ".txt", wktSt);
 
                 if (outputPath != "")
