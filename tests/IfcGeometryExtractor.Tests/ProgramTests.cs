@@ -106,6 +106,27 @@ namespace IfcGeometryExtractor.Tests
             Assert.Equal(new List<Segment2> { Segment2.Create(Point2.Create(160000, 200000), Point2.Create(165000, 200000)) }, axis);
         }
 
+        [Fact]
+        public void OutlineOfOverlappingSolidsFollowsEachCrossingInTurn()
+        {
+            // A slab body of three overlapping extrusions: its outline steps down twice.
+            var calc = new Calculation();
+            var lines = new List<Segment2>();
+            foreach (var (minX, minY) in new[] { (0, 7), (4, 4), (7, 0) })
+            {
+                var corners = new[] { Point2.Create(minX, minY), Point2.Create(10, minY), Point2.Create(10, 9), Point2.Create(minX, 9) };
+                for (int i = 0; i < 4; i++)
+                {
+                    lines.Add(Segment2.Create(corners[i], corners[(i + 1) % 4]));
+                }
+            }
+            calc.CleanUpWallLines(lines, 0);
+
+            var outline = calc.GetPolygonPts(new List<Segment2>(calc.WallLinedClean));
+
+            Assert.Equal("POLYGON((0 7, 4 7, 4 4, 7 4, 7 0, 10 0, 10 9, 0 9, 0 7))", new Output().CreateWKTstring(outline));
+        }
+
         [Theory]
         [InlineData("m", 2.5)]
         [InlineData("mm", 0.0025)]
