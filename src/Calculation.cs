@@ -744,7 +744,13 @@ namespace IfcGeometryExtractor
             }
             if (concSegs.Count > 2)
             {
-                bool finConcDetect = false;
+                // When the first wall already meets the last one, the last wall is added at once
+                // and no inner wall is walked.
+                bool finConcDetect = firstConcSeg.End.Coincident(lastConcSeg.Start, 1E-4);
+                if (finConcDetect)
+                {
+                    orderedConcWalls.Add(lastConcSeg);
+                }
                 var innerRemovedOmegaSegs = new List<Segment2>();
                 // Walks from the current wall's end to the next inner wall. It tries a shared
                 // endpoint first, then a crossing, then the nearest unused endpoint. It stops only
