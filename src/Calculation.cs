@@ -557,6 +557,9 @@ namespace IfcGeometryExtractor
                     coSeg = cvxHull.Where(c => coSeg.End.Coincident(c.Start, 1E-4)).Single();
                 }
                 Console.WriteLine("Cvx = " + coSeg.Start.ToString() + " ," + coSeg.End.ToString());
+                // Walls already added for this hull segment are dropped again when an error
+                // follows, so the hull fallback in the catch does not repeat their points.
+                int relWallsBefore = relWalls.Count;
                 try
                 {
 
@@ -667,6 +670,7 @@ namespace IfcGeometryExtractor
                 }
                 catch
                 {
+                    relWalls.RemoveRange(relWallsBefore, relWalls.Count - relWallsBefore);
                     relWalls.Add(coSeg);
                     Console.WriteLine("Error while detecting concave lines. Use of cvx instead.");
                 }
