@@ -783,7 +783,7 @@ namespace IfcGeometryExtractor
                     {
                         // Crossings are tried in their order along the current wall and only
                         // the first that leads on is taken; tempConcSeg stays cvxSeg until then.
-                        foreach (Segment2 icw in innerConcSegs.OrderBy(w => Segment2.Intersection(firstConcSeg, w).HasValue ? CalcDistance(firstConcSeg.Start, (Point2)Segment2.Intersection(firstConcSeg, w)) : 0))
+                        foreach (Segment2 icw in innerConcSegs.OrderBy(w => Segment2.Intersection(firstConcSeg, w) is Point2 crossPt ? CalcDistance(firstConcSeg.Start, crossPt) : 0))
                         {
                             if (Segment2.Intersection(firstConcSeg, icw) != null && (!innerRemovedOmegaSegs.Contains(icw)) && tempConcSeg.Coincident(cvxSeg, 1E-4))
                             {
