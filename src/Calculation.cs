@@ -247,8 +247,8 @@ namespace IfcGeometryExtractor
             // only the location is used.
             if (ifcPlcm.RefDirection != null && ifcPlcm.Axis != null)
             {
-                Direction3 absDir = Direction3.Create(ifcPlcm.RefDirection.X, ifcPlcm.RefDirection.Y, ifcPlcm.RefDirection.Z, (double)1);
-                Direction3 absAxis = Direction3.Create(ifcPlcm.Axis.X, ifcPlcm.Axis.Y, ifcPlcm.Axis.Z, (double)1);
+                Direction3 absDir = Direction3.Create(ifcPlcm.RefDirection.X, ifcPlcm.RefDirection.Y, ifcPlcm.RefDirection.Z, 1);
+                Direction3 absAxis = Direction3.Create(ifcPlcm.Axis.X, ifcPlcm.Axis.Y, ifcPlcm.Axis.Z, 1);
                 convPlcm = Axis2Placement3D.Create(absPlcmOrig, absAxis, absDir, true);
             }
             else
@@ -945,8 +945,8 @@ namespace IfcGeometryExtractor
 
             // Ziel: Dichte Planung des Origins für die Ray-Strahlen
             double interimPt = Math.Floor(cvxO.Length);
-            var diffXMove = (double)0;
-            var diffYMove = (double)0;
+            double diffXMove = 0;
+            double diffYMove = 0;
             // Ausgangsoption: Eine Initialisierung an x Punkten entlang der Grundlinie
             if (interimPt == 0) { interimPt = 4; }
             if (interimPt > 0 && interimPt <= 2)
@@ -960,8 +960,8 @@ namespace IfcGeometryExtractor
                 interimPt = interimPt * 2;
             }
 
-            diffXMove = diffX / (double)interimPt;
-            diffYMove = diffY / (double)interimPt;
+            diffXMove = diffX / interimPt;
+            diffYMove = diffY / interimPt;
 
             int i = 1;
             // Each origin sits at the centre of one of interimPt equal pieces. Example: length 6
@@ -1014,7 +1014,7 @@ namespace IfcGeometryExtractor
         {
             var round_X = Math.Round(direc.X, 6);
             var round_Y = Math.Round(direc.Y, 6);
-            var newDir = Direction2.Create(round_X, round_Y, (double)1);
+            var newDir = Direction2.Create(round_X, round_Y, 1);
 
             return newDir;
         }
@@ -1043,7 +1043,7 @@ namespace IfcGeometryExtractor
 
 
                 // Erzeuge ein Strahlenbündel im Abstand von 1°
-                double deltaAngle = (double)1 * (Math.PI / 180);
+                double deltaAngle = 1 * (Math.PI / 180);
                 double curAngle = 0;
                 while (curAngle < (2 * Math.PI))
                 {
