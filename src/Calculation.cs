@@ -88,8 +88,7 @@ namespace IfcGeometryExtractor
                         break;
                 }
 
-                Segment2 convSegment = Segment2.Create(conv_st, conv_end);
-                convSegments.Add(convSegment);
+                convSegments.Add(Segment2.Create(conv_st, conv_end));
 
             }
             return convSegments;
@@ -434,9 +433,7 @@ namespace IfcGeometryExtractor
             CleanUpWallLines(cvxLines, 1);
             // This is the shared public list. It also holds results of earlier runs unless
             // CleanLists was called before.
-            List<Segment2> cvxLineCleaned = CvxLinedClean;
-
-            return CalcPolygon(cvxLineCleaned, uniqueWalls, centroid, ifcBbox);
+            return CalcPolygon(CvxLinedClean, uniqueWalls, centroid, ifcBbox);
         }
 
         private List<Segment2> FindConcaveWallSegments(Segment2 cvxSeg, IList<Segment2> segments, double diag)
@@ -918,9 +915,7 @@ namespace IfcGeometryExtractor
         private List<Segment2> FindEquivalentWall(Segment2 cvx, List<Segment2> segments, Point2 centroid)
         {
 
-            var matchedSegs = segments.Where(w => IdentifyOverlapLines(cvx, w)).ToList();
-
-            return matchedSegs;
+            return segments.Where(w => IdentifyOverlapLines(cvx, w)).ToList();
         }
 
         private Segment2 CheckSegmentDirection(Segment2 seg, Point2 centroid)
@@ -929,8 +924,7 @@ namespace IfcGeometryExtractor
             // segment has the centroid on its non-negative side.
             if ((Segment2.SideOf(seg, centroid)) < 0)
             {
-                seg = Segment2.Create(seg.End, seg.Start);
-                return seg;
+                return Segment2.Create(seg.End, seg.Start);
             }
 
 
@@ -999,24 +993,20 @@ namespace IfcGeometryExtractor
 
         public Point2 RoundPoints(Point2 pt)
         {
-            pt = Point2.Create(RoundCoords(pt.X), RoundCoords(pt.Y));
-            return pt;
+            return Point2.Create(RoundCoords(pt.X), RoundCoords(pt.Y));
         }
 
         private double RoundCoords(double coord)
         {
             // Four decimals matches the 1E-4 tolerance used in the comparisons.
-            coord = Math.Round(coord, 4);
-            return coord;
+            return Math.Round(coord, 4);
         }
 
         private Direction2 RoundDirection(Direction2 direc)
         {
             var round_X = Math.Round(direc.X, 6);
             var round_Y = Math.Round(direc.Y, 6);
-            var newDir = Direction2.Create(round_X, round_Y, 1);
-
-            return newDir;
+            return Direction2.Create(round_X, round_Y, 1);
         }
 
         public void CleanLists()
@@ -1033,8 +1023,7 @@ namespace IfcGeometryExtractor
             public RayBundle(Point2 rayOrigin, double diag)
             {
                 this.rayOrigin = rayOrigin;
-                IList<Segment2> internalRayBundle = InitializeRays(rayOrigin, diag);
-                this.rays = internalRayBundle;
+                this.rays = InitializeRays(rayOrigin, diag);
             }
 
             private IList<Segment2> InitializeRays(Point2 rayOrigin, double diag)

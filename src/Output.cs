@@ -14,9 +14,7 @@ namespace IfcGeometryExtractor
         /// </summary>
         public string CreateWKTstring(List<Point2> polyPts)
         {
-            string wkt = "empty";
-
-            wkt = "POLYGON((";
+            string wkt = "POLYGON((";
             Calculation calc = new Calculation();
             foreach (Point2 pt in polyPts)
             {

@@ -158,8 +158,7 @@ namespace IfcGeometryExtractor
                 List<List<Segment2>> lineSegmentsLists = new List<List<Segment2>>();
                 foreach (var buildingElement in bldElement)
                 {
-                    var absPlacement = buildingElement.ObjectPlacement;
-                    calc.GetAbsolutePlacement(absPlacement);
+                    calc.GetAbsolutePlacement(buildingElement.ObjectPlacement);
                     var representations = buildingElement.Representation.Representations;
 
                     IEnumerable<IIfcRepresentation> repGeometry = representations.Where(rep => rep.RepresentationIdentifier == "Body");
