@@ -107,7 +107,7 @@ namespace IfcGeometryExtractor
                 List<Segment2> wallline = new List<Segment2>();
                 // Gets a true entry for each other line that overlaps line i. The i==j self match
                 // adds nothing, so a line with no partner is copied through unchanged.
-                List<bool> antiStick = new List<bool>();
+                List<bool> overlapsOther = new List<bool>();
                 for (int j = 0; j < elems.Count; j++)
                 {
                     try
@@ -118,7 +118,7 @@ namespace IfcGeometryExtractor
                         {
                             if (!i.Equals(j))
                             {
-                                antiStick.Add(true);
+                                overlapsOther.Add(true);
                             }
                             if (!postProcIdenElemIndx.Contains(j))
                             {
@@ -128,7 +128,7 @@ namespace IfcGeometryExtractor
                         }
                         else
                         {
-                            antiStick.Add(false);
+                            overlapsOther.Add(false);
                         }
                     }
                     catch
@@ -140,7 +140,7 @@ namespace IfcGeometryExtractor
 
                 // Lines without a partner are final. task selects the target list: 0 fills
                 // WallLinedClean and 1 fills CvxLinedClean. Any other value drops them.
-                if (!antiStick.Contains(true))
+                if (!overlapsOther.Contains(true))
                 {
                     if (task == 0)
                     { this.WallLinedClean.Add(elems[i]); }
@@ -221,13 +221,13 @@ namespace IfcGeometryExtractor
             if (plcmRelObj is IIfcLocalPlacement)
             {
                 // The cast requires a 3D relative placement.
-                var relAbsPlcm = (IIfcAxis2Placement3D)(plcmRelObj as IIfcLocalPlacement).RelativePlacement;
-                plcmts.Add(ConvertAxis2Plcm(relAbsPlcm));
+                var relPlcm = (IIfcAxis2Placement3D)(plcmRelObj as IIfcLocalPlacement).RelativePlacement;
+                plcmts.Add(ConvertAxis2Plcm(relPlcm));
 
-                var relFollPlmc = (plcmRelObj as IIfcLocalPlacement).PlacementRelTo;
-                if (relFollPlmc != null)
+                var relFollPlcm = (plcmRelObj as IIfcLocalPlacement).PlacementRelTo;
+                if (relFollPlcm != null)
                 {
-                    GetRelativePlacements(relFollPlmc, plcmts);
+                    GetRelativePlacements(relFollPlcm, plcmts);
                 }
             }
             else
@@ -752,7 +752,7 @@ namespace IfcGeometryExtractor
                 {
                     orderedConcWalls.Add(lastConcSeg);
                 }
-                var innerRemovedOmegaSegs = new List<Segment2>();
+                var usedInnerConcSegs = new List<Segment2>();
                 // Walks from the current wall's end to the next inner wall. It tries a shared
                 // endpoint first, then a crossing, then the nearest unused endpoint. It stops only
                 // when the walk meets the last wall, by endpoint or by crossing.
@@ -762,14 +762,14 @@ namespace IfcGeometryExtractor
                     // checked further down by coincidence with cvxSeg.
                     Segment2 tempConcSeg = cvxSeg;
 
-                    var innerConcSegCoin = innerConcSegs.Where(ext => (!innerRemovedOmegaSegs.Contains(ext)) && (firstConcSeg.End.Coincident(ext.Start, 1E-4) || firstConcSeg.End.Coincident(ext.End, 1E-4)));
+                    var innerConcSegCoin = innerConcSegs.Where(ext => (!usedInnerConcSegs.Contains(ext)) && (firstConcSeg.End.Coincident(ext.Start, 1E-4) || firstConcSeg.End.Coincident(ext.End, 1E-4)));
 
                     if (innerConcSegCoin.Any())
                     {
                         tempConcSeg = innerConcSegCoin.First();
                         // Used inner walls are recorded so the walk never returns to the same
                         // wall.
-                        innerRemovedOmegaSegs.Add(tempConcSeg);
+                        usedInnerConcSegs.Add(tempConcSeg);
                         if (firstConcSeg.End.Coincident(tempConcSeg.End, 1E-4))
                         {
                             tempConcSeg = Segment2.Create(tempConcSeg.End, tempConcSeg.Start);
@@ -782,7 +782,7 @@ namespace IfcGeometryExtractor
                         // the first that leads on is taken; tempConcSeg stays cvxSeg until then.
                         foreach (Segment2 icw in innerConcSegs.OrderBy(w => Segment2.Intersection(firstConcSeg, w) is Point2 crossPt ? CalcDistance(firstConcSeg.Start, crossPt) : 0))
                         {
-                            if (Segment2.Intersection(firstConcSeg, icw) != null && (!innerRemovedOmegaSegs.Contains(icw)) && tempConcSeg.Coincident(cvxSeg, 1E-4))
+                            if (Segment2.Intersection(firstConcSeg, icw) != null && (!usedInnerConcSegs.Contains(icw)) && tempConcSeg.Coincident(cvxSeg, 1E-4))
                             {
                                 var intPt = Segment2.Intersection(firstConcSeg, icw);
 
@@ -791,20 +791,20 @@ namespace IfcGeometryExtractor
                                     Console.WriteLine("---Schnitt gefunden!");
                                     foreach (Segment2 icwB in innerConcSegs)
                                     {
-                                        if (!icwB.Coincident(icw, 1E-4) && !innerRemovedOmegaSegs.Contains(icwB))
+                                        if (!icwB.Coincident(icw, 1E-4) && !usedInnerConcSegs.Contains(icwB))
                                         {
 
                                             if (icw.End.Coincident(icwB.Start, 1E-4) || icw.End.Coincident(icwB.End, 1E-4))
                                             {
                                                 tempConcSeg = Segment2.Create((Point2)intPt, icw.End);
-                                                innerRemovedOmegaSegs.Add(icw);
+                                                usedInnerConcSegs.Add(icw);
                                                 Console.WriteLine("----Schnitt (--> Koinzidenz des Endpunktes mit Folgelinie) gefunden!");
                                                 break;
                                             }
                                             else if (icw.Start.Coincident(icwB.Start, 1E-4) || icw.Start.Coincident(icwB.End, 1E-4))
                                             {
                                                 tempConcSeg = Segment2.Create((Point2)intPt, icw.Start);
-                                                innerRemovedOmegaSegs.Add(icw);
+                                                usedInnerConcSegs.Add(icw);
                                                 Console.WriteLine("----Schnitt (--> Koinzidenz des Startpunktes mit Folgelinie) gefunden!");
                                                 break;
                                             }
@@ -817,7 +817,7 @@ namespace IfcGeometryExtractor
                                                     if (Segment2.Touches(icwB, (Point2)intPtB, 1E-4) && Segment2.Touches(intToStart, (Point2)intPtB, 1E-4))
                                                     {
                                                         tempConcSeg = Segment2.Create((Point2)intPt, icw.Start);
-                                                        innerRemovedOmegaSegs.Add(icw);
+                                                        usedInnerConcSegs.Add(icw);
                                                         Console.WriteLine("----Schnitt (--> Schnitt des Startpunktes mit Folgelinie) gefunden!");
                                                         break;
                                                     }
@@ -829,7 +829,7 @@ namespace IfcGeometryExtractor
                                                     if (Segment2.Touches(icwB, (Point2)intPtC, 1E-4) && Segment2.Touches(intToEnd, (Point2)intPtC, 1E-4))
                                                     {
                                                         tempConcSeg = Segment2.Create((Point2)intPt, icw.End);
-                                                        innerRemovedOmegaSegs.Add(icw);
+                                                        usedInnerConcSegs.Add(icw);
                                                         Console.WriteLine("----Schnitt (--> Schnitt des Endpunktes mit Folgelinie) gefunden!");
                                                         break;
                                                     }
@@ -846,8 +846,8 @@ namespace IfcGeometryExtractor
                         // Nothing joined by endpoint or crossing, so a bridging segment is made to
                         // the closest unused endpoint. First throws when every inner wall has been
                         // used.
-                        var closestStart = innerConcSegs.Where(icw => !(innerRemovedOmegaSegs.Contains(icw))).OrderBy(icw => CalcDistance(firstConcSeg.End, icw.Start)).First();
-                        var closestEnd = innerConcSegs.Where(icw => !(innerRemovedOmegaSegs.Contains(icw))).OrderBy(icw => CalcDistance(firstConcSeg.End, icw.End)).First();
+                        var closestStart = innerConcSegs.Where(icw => !(usedInnerConcSegs.Contains(icw))).OrderBy(icw => CalcDistance(firstConcSeg.End, icw.Start)).First();
+                        var closestEnd = innerConcSegs.Where(icw => !(usedInnerConcSegs.Contains(icw))).OrderBy(icw => CalcDistance(firstConcSeg.End, icw.End)).First();
 
                         if (CalcDistance(firstConcSeg.End, closestStart.Start) < CalcDistance(firstConcSeg.End, closestEnd.End))
                         {
@@ -938,27 +938,27 @@ namespace IfcGeometryExtractor
             var diffY = cvxO.End.Y - cvxO.Start.Y;
 
             // Ziel: Dichte Planung des Origins für die Ray-Strahlen
-            double interimPt = Math.Floor(cvxO.Length);
+            double originCount = Math.Floor(cvxO.Length);
             double diffXMove = 0;
             double diffYMove = 0;
             // Ausgangsoption: Eine Initialisierung an x Punkten entlang der Grundlinie
-            if (interimPt == 0) { interimPt = 4; }
-            if (interimPt > 0 && interimPt <= 2)
+            if (originCount == 0) { originCount = 4; }
+            if (originCount > 0 && originCount <= 2)
             {
-                interimPt = interimPt*4;
+                originCount = originCount*4;
             }
             // This runs after the previous branch, so a count of 2 that was raised to 8 is not
             // doubled again.
-            if (interimPt > 2 && interimPt <= 5)
+            if (originCount > 2 && originCount <= 5)
             {
-                interimPt = interimPt * 2;
+                originCount = originCount * 2;
             }
 
-            diffXMove = diffX / interimPt;
-            diffYMove = diffY / interimPt;
+            diffXMove = diffX / originCount;
+            diffYMove = diffY / originCount;
 
             int i = 1;
-            // Each origin sits at the centre of one of interimPt equal pieces. Example: length 6
+            // Each origin sits at the centre of one of originCount equal pieces. Example: length 6
             // with 6 origins places them 0.5, 1.5, …, 5.5 from Start. The first and last cases use
             // the same formula as the middle one, so origins never sit on the segment ends.
             do
@@ -967,17 +967,17 @@ namespace IfcGeometryExtractor
                 {
                     initRayOrigins.Add(new RayBundle(Point2.Create(cvxO.Start.X + diffXMove / 2, cvxO.Start.Y + diffYMove / 2), diagLength));
                 }
-                if (i > 1 && i < interimPt)
+                if (i > 1 && i < originCount)
                 {
                     initRayOrigins.Add(new RayBundle(Point2.Create(cvxO.Start.X + diffXMove * (i - 1) + diffXMove / 2, cvxO.Start.Y + diffYMove * (i - 1) + diffYMove / 2), diagLength));
 
                 }
-                if (i == interimPt)
+                if (i == originCount)
                 {
                     initRayOrigins.Add(new RayBundle(Point2.Create(cvxO.Start.X + diffXMove * i - diffXMove / 2, cvxO.Start.Y + diffYMove * i - diffYMove / 2), diagLength));
                 }
                 i = i + 1;
-            } while (i <= interimPt);
+            } while (i <= originCount);
 
             return initRayOrigins;
         }

@@ -54,11 +54,11 @@ namespace IfcGeometryExtractor
 
         public IEnumerable<IIfcBuildingElement> GetProxysOnGround()
         {
-            IEnumerable<IIfcBuildingElement> walls = model.Instances.OfType<IIfcBuildingElement>()
+            IEnumerable<IIfcBuildingElement> proxys = model.Instances.OfType<IIfcBuildingElement>()
                 .Where(s => s is IIfcBuildingElementProxy)
                 .Where(b => b.IsContainedIn == groundStorey);
 
-            return walls;
+            return proxys;
         }
 
         public IEnumerable<IIfcBuildingElement> GetSlabsOnGround()

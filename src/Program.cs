@@ -260,15 +260,15 @@ namespace IfcGeometryExtractor
                     // CleanLists at the end of the loop resets them for the next outline.
                     calc.CleanUpWallLines(listCleanUpwallLines, 0);
 
-                    List<Segment2> someWallLines = new List<Segment2>();
+                    List<Segment2> uniqueWalls = new List<Segment2>();
                     foreach (Segment2 seg in calc.WallLinedClean)
                     {
-                        someWallLines.Add(seg);
+                        uniqueWalls.Add(seg);
                     }
 
-                    Console.WriteLine("Unique walls count:" + someWallLines.Count);
+                    Console.WriteLine("Unique walls count:" + uniqueWalls.Count);
 
-                    finalContour = calc.GetPolygonPts(someWallLines);
+                    finalContour = calc.GetPolygonPts(uniqueWalls);
 
                     string wktStStr = output.CreateWKTstring(finalContour);
 
