@@ -939,8 +939,6 @@ namespace IfcGeometryExtractor
 
             // Ziel: Dichte Planung des Origins für die Ray-Strahlen
             double originCount = Math.Floor(cvxO.Length);
-            double diffXMove = 0;
-            double diffYMove = 0;
             // Ausgangsoption: Eine Initialisierung an x Punkten entlang der Grundlinie
             if (originCount == 0) { originCount = 4; }
             if (originCount > 0 && originCount <= 2)
@@ -954,8 +952,8 @@ namespace IfcGeometryExtractor
                 originCount = originCount * 2;
             }
 
-            diffXMove = diffX / originCount;
-            diffYMove = diffY / originCount;
+            double diffXMove = diffX / originCount;
+            double diffYMove = diffY / originCount;
 
             int i = 1;
             // Each origin sits at the centre of one of originCount equal pieces. Example: length 6
